@@ -1050,6 +1050,8 @@ namespace YunKuAddInOutlook
         public static extern IntPtr OpenProcess(int dwDesiredAccess, bool bInheritHandle, int dwProcessId);
         [DllImport("user32.dll")]
         private static extern int SendMessage(IntPtr hwnd, int wMsg, int wParam, int lParam);
+        [DllImport("user32.dll", EntryPoint = "SendMessageW")]
+        private static extern IntPtr SendMessage(IntPtr hwnd, int wMsg, IntPtr wParam, IntPtr lParam);
         [DllImport("User32.dll", CharSet = CharSet.Unicode)]
         private static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
 
@@ -1092,7 +1094,7 @@ namespace YunKuAddInOutlook
             }
             // Get pointer to struct and to where first filepath should go.
             DROPFILES* fileDrop = (DROPFILES*)szpFiles.ToPointer();
-            IntPtr szpActualStart = new IntPtr(szpFiles.ToInt32() + nStructSize);
+            IntPtr szpActualStart = new IntPtr(szpFiles.ToInt64() + nStructSize);
 
             // Populate the struct.  Last term marks the paths as Unicode.
             fileDrop->pFiles = nStructSize;
@@ -1109,7 +1111,7 @@ namespace YunKuAddInOutlook
                 char[] sz = szNextFile.ToCharArray();
                 // The count passed to Marshal.Copy is in characters. Because the source is char[],
                 // each character is written as two bytes.
-                Marshal.Copy(sz, 0, (IntPtr)(szpActualStart.ToInt32() + nIter), sz.Length);
+                Marshal.Copy(sz, 0, (IntPtr)(szpActualStart.ToInt64() + nIter), sz.Length);
 
                 // adjust pointer.
                 // 2 = bytes per char multiply length by 2 to adjust.
@@ -1130,7 +1132,7 @@ namespace YunKuAddInOutlook
                 // SendMessage does not return until the client has handled the drop. That is why
                 // the remote buffer can be released right after. Switching to PostMessage would
                 // free the memory before the client reads it.
-                SendMessage(hWnd, WM_DROPFILES, buffer.ToInt32(), 0);
+                SendMessage(hWnd, WM_DROPFILES, buffer, IntPtr.Zero);
                 succeeded = true;
             }
 
