@@ -1,3 +1,6 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using Xunit;
 
 namespace YunKuAddInOutlook.Tests
@@ -47,6 +50,19 @@ namespace YunKuAddInOutlook.Tests
             Assert.Equal(select, ribbon.GetLabelYKSelectFileButton(null));
             Assert.Equal(disk, ribbon.GetLabelYKSelectDiskFileButton(null));
             Assert.Equal(notInstalled, ribbon.ykGetString("未安装"));
+        }
+
+        [Fact]
+        public void ImagesComeFromConfigImageOnlyWithOutlookJson()
+        {
+            string dir = AddIn.Install(1);
+            Directory.CreateDirectory(Path.Combine(dir, "config", "image"));
+            new Bitmap(8, 8).Save(Path.Combine(dir, "config", "image", "savetoyunku.bmp"), ImageFormat.Bmp);
+            global::Outlook.Program.LinkWindowsNames(dir);
+            Assert.Equal(16, AddIn.Load(dir).getImageSaveToYunKu(null).Width);
+            var ribbon = AddIn.Load(dir, "outlook.json", "{}");
+            Assert.Equal(8, ribbon.getImageSaveToYunKu(null).Width);
+            Assert.Equal(32, ribbon.getImageYKSelectFileButton(null).Width);
         }
     }
 }
