@@ -38,10 +38,10 @@ namespace YunKuAddInOutlook.Tests
             person.Dispose();
         }
 
-        private string File(string name, int size)
+        private string WriteFile(string name, int size)
         {
             string path = Path.Combine(dir, name);
-            System.IO.File.WriteAllBytes(path, new byte[size]);
+            File.WriteAllBytes(path, new byte[size]);
             return path;
         }
 
@@ -49,8 +49,8 @@ namespace YunKuAddInOutlook.Tests
         public void SaveToYunKuPutsTheSelectedAttachmentsInTheLibrary()
         {
             var received = new MailItem();
-            received.Attachments.Add(File("a.txt", 3), OlAttachmentType.olFileAttachment, 1, "a.txt");
-            received.Attachments.Add(File("b.txt", 5), OlAttachmentType.olFileAttachment, 1, "b.txt");
+            received.Attachments.Add(WriteFile("a.txt", 3), OlAttachmentType.olFileAttachment, 1, "a.txt");
+            received.Attachments.Add(WriteFile("b.txt", 5), OlAttachmentType.olFileAttachment, 1, "b.txt");
             AddIn.Load(dir).OnSaveToYunKu(new Control { Context = new AttachmentSelection(received.Attachments) });
             Assert.Equal(3, new FileInfo(Path.Combine(client.Library, "a.txt")).Length);
             Assert.Equal(5, new FileInfo(Path.Combine(client.Library, "b.txt")).Length);
@@ -60,7 +60,7 @@ namespace YunKuAddInOutlook.Tests
         public void SelectFileFromLibraryPastesTheLinks()
         {
             string plan = Path.Combine(client.Library, "plan.txt");
-            System.IO.File.WriteAllText(plan, "plan");
+            File.WriteAllText(plan, "plan");
             person.Picks.Enqueue(plan);
             AddIn.Load(dir).OnYKSelectFileButton(new Control { Context = mail.GetInspector });
             Assert.Contains("<a href=\"" + new Uri(plan).AbsoluteUri + "\">plan.txt</a>", mail.HTMLBody);
@@ -82,12 +82,12 @@ namespace YunKuAddInOutlook.Tests
         {
             var ribbon = AddIn.Load(dir, "config.json", "{\"client_setting\": {\"outlook_filesize\": 1}}");
             person.Answer = answer;
-            person.Picks.Enqueue(File("big.bin", size));
+            person.Picks.Enqueue(WriteFile("big.bin", size));
             ribbon.OnYKSelectDiskFileButton(new Control { Context = mail.GetInspector });
             Assert.Equal(size > 1048576 ? new[] { ribbon.ykGetString("文件大小提示") } : new string[0], person.Messages);
             Assert.Equal(attached, mail.Attachments.Any(attachment => attachment.FileName == "big.bin"));
             Assert.Equal(!attached, mail.HTMLBody.Contains(">big.bin</a>"));
-            Assert.Equal(!attached, System.IO.File.Exists(Path.Combine(client.Library, "big.bin")));
+            Assert.Equal(!attached, File.Exists(Path.Combine(client.Library, "big.bin")));
         }
 
         // The processes whose command line holds the given text.
@@ -97,7 +97,7 @@ namespace YunKuAddInOutlook.Tests
             {
                 try
                 {
-                    return System.IO.File.ReadAllText("/proc/" + pid + "/cmdline").Contains(commandLine);
+                    return File.ReadAllText("/proc/" + pid + "/cmdline").Contains(commandLine);
                 }
                 catch (Exception)
                 {
@@ -120,7 +120,7 @@ namespace YunKuAddInOutlook.Tests
             }
             Assert.Single(Started(autorun));
             Process.GetProcessById(Started(autorun)[0]).Kill();
-            System.IO.File.Delete(Path.Combine(dir, "YunKu.exe"));
+            File.Delete(Path.Combine(dir, "YunKu.exe"));
             ribbon.OnYKSelectFileButton(new Control { Context = mail.GetInspector });
             Assert.Equal(new[] { ribbon.ykGetString("未启动"), ribbon.ykGetString("未启动"), ribbon.ykGetString("未安装") }, person.Messages);
         }
@@ -129,7 +129,7 @@ namespace YunKuAddInOutlook.Tests
         public void DuringATransferEveryButtonWarnsAndSendsNothing()
         {
             var received = new MailItem();
-            received.Attachments.Add(File("a.txt", 3), OlAttachmentType.olFileAttachment, 1, "a.txt");
+            received.Attachments.Add(WriteFile("a.txt", 3), OlAttachmentType.olFileAttachment, 1, "a.txt");
             var ribbon = AddIn.Load(dir);
             ribbon.m_bShowForm = true;
             person.Answer = "OK";
@@ -145,11 +145,11 @@ namespace YunKuAddInOutlook.Tests
         public void SendArrayIsTrueOnlyWhenTheClientFinished()
         {
             var ribbon = AddIn.Load(dir);
-            Assert.True(ribbon.sendArray(new ArrayList { File("c.txt", 4) }));
-            Assert.True(System.IO.File.Exists(Path.Combine(client.Library, "c.txt")));
+            Assert.True(ribbon.sendArray(new ArrayList { WriteFile("c.txt", 4) }));
+            Assert.True(File.Exists(Path.Combine(client.Library, "c.txt")));
             client.Close();
             person.Answer = "No";
-            Assert.False(ribbon.sendArray(new ArrayList { File("d.txt", 4) }));
+            Assert.False(ribbon.sendArray(new ArrayList { WriteFile("d.txt", 4) }));
         }
     }
 }
