@@ -507,9 +507,13 @@ namespace YunKuAddInOutlook
                     foreach (Microsoft.Office.Interop.Outlook.Attachment attachment in selection)
                     {
                         // All attachments go flat into one "outlook" folder under the temp
-                        // directory. Two attachments with the same file name map to the same path,
-                        // and the later SaveAsFile writes over the earlier one.
+                        // directory. A later attachment with the same file name gets a number, so
+                        // SaveAsFile does not write over the earlier one.
                         var filePath = strOutlookTempDir+ "\\" + attachment.FileName;
+                        for (int n = 1; arrayFullPath.Contains(filePath); n++)
+                        {
+                            filePath = strOutlookTempDir + "\\" + Path.GetFileNameWithoutExtension(attachment.FileName) + "(" + n + ")" + Path.GetExtension(attachment.FileName);
+                        }
                         attachment.SaveAsFile(filePath);
                         arrayFullPath.Add(filePath);
                     }
