@@ -1084,14 +1084,15 @@ namespace YunKuAddInOutlook
                 nBufferSize += (file.Length + 1) * 2;  // convert count of chars to bytes
             }
 
-            // Size of the DROPFILES struct followed by the path strings.
+            // Size of the DROPFILES struct followed by the path strings and the null that ends them.
             int nStructSize = Marshal.SizeOf(typeof(DROPFILES));
 
-            int nTotalAllocSize = nStructSize + nBufferSize;
+            int nTotalAllocSize = nStructSize + nBufferSize + 2;
             // Allocate memory, initialized to 0.
             IntPtr szpFiles = Marshal.AllocCoTaskMem(nTotalAllocSize);
             // Marshal.Copy below writes only the characters. The zeroed block is what supplies the
-            // null after each path and zeroes the struct fields that are not set.
+            // null after each path and the one that ends the list, and zeroes the struct fields
+            // that are not set.
             for (int ii = 0; ii < nTotalAllocSize; ii++)
             {
                 Marshal.WriteByte(szpFiles, ii, 0);
