@@ -668,8 +668,8 @@ namespace YunKuAddInOutlook
                 m_bShowForm = false;
                 // Ret == 1 means the client finished. The result is then expected on the clipboard
                 // as HTML and pasted at the cursor of the mail being composed. If there is no
-                // inspector, the item is not a mail, or the paste throws, nothing is inserted and
-                // no message is shown.
+                // inspector or the item is not a mail, nothing is inserted; a paste that throws
+                // shows its error.
                 if (f.Ret == 1)
                 {
                     IDataObject iData = Clipboard.GetDataObject();
@@ -700,6 +700,7 @@ namespace YunKuAddInOutlook
                         }
                         catch (System.Exception ex)
                         {
+                            MessageBox.Show(ex.Message, ykGetString("提示"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
                     }
                 }
@@ -817,6 +818,7 @@ namespace YunKuAddInOutlook
                                 }
                                 catch (System.Exception ex)
                                 {
+                                    MessageBox.Show(ex.Message, ykGetString("提示"), MessageBoxButtons.OK, MessageBoxIcon.Error);
                                 }
                             }
                         }
