@@ -68,6 +68,7 @@ namespace YunKuAddInOutlook
             strPath = strPath.Replace("file:///", "");
             strPath = strPath.Replace("/", "\\");
             strExeDir = strPath.Substring(0, strPath.LastIndexOf("\\") + 1);
+            myreg.Close();
 
             myreg = lm.OpenSubKey("Software\\YunKu");
             strYunKuTempDir = "";
@@ -115,6 +116,7 @@ namespace YunKuAddInOutlook
                 {
                     m_nUser = 1;
                 }
+                myreg.Close();
             }
             else
             {
@@ -542,6 +544,7 @@ namespace YunKuAddInOutlook
                     f.Text = GetLabelSaveToYunKu(null);
                     f.ShowDialog();
                     m_bShowForm = false;
+                    f.Dispose();
                 }
             }
             else
@@ -666,6 +669,7 @@ namespace YunKuAddInOutlook
                 f.Text = GetLabelYKSelectFileButton(null);
                 f.ShowDialog();
                 m_bShowForm = false;
+                f.Dispose();
                 // Ret == 1 means the client finished. The result is then expected on the clipboard
                 // as HTML and pasted at the cursor of the mail being composed. If there is no
                 // inspector or the item is not a mail, nothing is inserted; a paste that throws
@@ -788,6 +792,7 @@ namespace YunKuAddInOutlook
                         f.Text = GetLabelYKSelectDiskFileButton(null);
                         f.ShowDialog();
                         m_bShowForm = false;
+                        f.Dispose();
                         if (f.Ret == 1)
                         {
                             IDataObject iData = Clipboard.GetDataObject();
@@ -905,6 +910,7 @@ namespace YunKuAddInOutlook
                 f.AutoValidate = AutoValidate.EnableAllowFocusChange;
                 f.ShowDialog();
                 m_bShowForm = false;
+                f.Dispose();
                 if (f.Ret == 1)
                 {
                     return true;
