@@ -1072,10 +1072,9 @@ namespace YunKuAddInOutlook
             bool succeeded = false;
             int processId;
             GetWindowThreadProcessId(hWnd, out processId);
-            // 0x0008 | 0x0020 is PROCESS_VM_OPERATION | PROCESS_VM_WRITE. These are the rights
-            // VirtualAllocEx and WriteProcessMemory need on the client process. If OpenProcess
-            // fails, nothing is sent and the method returns false.
-            IntPtr hProcess = OpenProcess(0x0008 | 0x0020, false, processId);
+            // These are the rights VirtualAllocEx and WriteProcessMemory need on the client
+            // process. If OpenProcess fails, nothing is sent and the method returns false.
+            IntPtr hProcess = OpenProcess(PROCESS_VM_OPERATION | PROCESS_VM_WRITE, false, processId);
             if (hProcess == IntPtr.Zero)
             {
                 return false;
@@ -1137,7 +1136,7 @@ namespace YunKuAddInOutlook
             // pointer to the local CoTaskMem block would mean nothing there. The remote block has
             // the same size as the local one, so the copy below moves the struct and the paths in
             // a single write.
-            IntPtr buffer = VirtualAllocEx((IntPtr)hProcess, IntPtr.Zero, nTotalAllocSize, 0x00001000, 0x04);
+            IntPtr buffer = VirtualAllocEx((IntPtr)hProcess, IntPtr.Zero, nTotalAllocSize, MEM_COMMIT, PAGE_READWRITE);
             int bytesRead;
 
             if (buffer != IntPtr.Zero && WriteProcessMemory((IntPtr)hProcess, buffer, szpFiles, nTotalAllocSize, out bytesRead))
