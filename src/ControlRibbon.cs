@@ -27,9 +27,9 @@ namespace YunKuAddInOutlook
         private const int PAGE_READWRITE = 0x04;
         public const uint MEM_RELEASE = 0x8000;
         
-        protected const int Language_chs = (int) 1;
-        protected const int Language_en = (int) 2;
-        protected const int Language_tw = (int) 3;
+        protected const int Language_chs = 1;
+        protected const int Language_en = 2;
+        protected const int Language_tw = 3;
         private IRibbonUI ribbon;
 
         private int nLanguage = Language_chs;
@@ -139,8 +139,7 @@ namespace YunKuAddInOutlook
                     // The client_setting value is parsed a second time from its string form before
                     // outlook_filesize is read. If that key is missing, 5 is used.
                     System.Collections.Generic.IDictionary<string, object> clientSetting = (System.Collections.Generic.IDictionary<string, object>)SimpleJson.DeserializeObject(objclient_setting.ToString());
-                    int nTmpFileMaxSize = SimpleJson.TryIntValue(clientSetting, "outlook_filesize", 5);
-                    nFileMaxSize = nTmpFileMaxSize;
+                    nFileMaxSize = SimpleJson.TryIntValue(clientSetting, "outlook_filesize", 5);
                 }
             }
 
@@ -160,17 +159,17 @@ namespace YunKuAddInOutlook
                     // place. Each language is overridden on its own.
                     if (!strtemp.Equals(""))
                     {
-                        LabelSaveToYunKu_chs = strtemp.ToString();
+                        LabelSaveToYunKu_chs = strtemp;
                     }
                     strtemp = SimpleJson.TryStringValue((System.Collections.Generic.IDictionary<string, object>)objSaveToYunKu, "en");
                     if (!strtemp.Equals(""))
                     {
-                        LabelSaveToYunKu_en = strtemp.ToString();
+                        LabelSaveToYunKu_en = strtemp;
                     }
                     strtemp = SimpleJson.TryStringValue((System.Collections.Generic.IDictionary<string, object>)objSaveToYunKu, "tw");
                     if (!strtemp.Equals(""))
                     {
-                        LabelSaveToYunKu_tw = strtemp.ToString();
+                        LabelSaveToYunKu_tw = strtemp;
                     }
                 }
 
@@ -180,17 +179,17 @@ namespace YunKuAddInOutlook
                     string strtemp = SimpleJson.TryStringValue((System.Collections.Generic.IDictionary<string, object>)objSelectFileGroup, "chs");
                     if (!strtemp.Equals(""))
                     {
-                        LabelYKSelectFileGroup_chs = strtemp.ToString();
+                        LabelYKSelectFileGroup_chs = strtemp;
                     }
                     strtemp = SimpleJson.TryStringValue((System.Collections.Generic.IDictionary<string, object>)objSelectFileGroup, "en");
                     if (!strtemp.Equals(""))
                     {
-                        LabelYKSelectFileGroup_en = strtemp.ToString();
+                        LabelYKSelectFileGroup_en = strtemp;
                     }
                     strtemp = SimpleJson.TryStringValue((System.Collections.Generic.IDictionary<string, object>)objSelectFileGroup, "tw");
                     if (!strtemp.Equals(""))
                     {
-                        LabelYKSelectFileGroup_tw = strtemp.ToString();
+                        LabelYKSelectFileGroup_tw = strtemp;
                     }
                 }
 
@@ -200,17 +199,17 @@ namespace YunKuAddInOutlook
                     string strtemp = SimpleJson.TryStringValue((System.Collections.Generic.IDictionary<string, object>)objSelectFileButton, "chs");
                     if (!strtemp.Equals(""))
                     {
-                        LabelYKSelectFileButton_chs = strtemp.ToString();
+                        LabelYKSelectFileButton_chs = strtemp;
                     }
                     strtemp = SimpleJson.TryStringValue((System.Collections.Generic.IDictionary<string, object>)objSelectFileButton, "en");
                     if (!strtemp.Equals(""))
                     {
-                        LabelYKSelectFileButton_en = strtemp.ToString();
+                        LabelYKSelectFileButton_en = strtemp;
                     }
                     strtemp = SimpleJson.TryStringValue((System.Collections.Generic.IDictionary<string, object>)objSelectFileButton, "tw");
                     if (!strtemp.Equals(""))
                     {
-                        LabelYKSelectFileButton_tw = strtemp.ToString();
+                        LabelYKSelectFileButton_tw = strtemp;
                     }
                 }
 
@@ -220,17 +219,17 @@ namespace YunKuAddInOutlook
                     string strtemp = SimpleJson.TryStringValue((System.Collections.Generic.IDictionary<string, object>)objSelectDiskFileButton, "chs");
                     if (!strtemp.Equals(""))
                     {
-                        LabelYKSelectDiskFileButton_chs = strtemp.ToString();
+                        LabelYKSelectDiskFileButton_chs = strtemp;
                     }
                     strtemp = SimpleJson.TryStringValue((System.Collections.Generic.IDictionary<string, object>)objSelectDiskFileButton, "en");
                     if (!strtemp.Equals(""))
                     {
-                        LabelYKSelectDiskFileButton_en = strtemp.ToString();
+                        LabelYKSelectDiskFileButton_en = strtemp;
                     }
                     strtemp = SimpleJson.TryStringValue((System.Collections.Generic.IDictionary<string, object>)objSelectDiskFileButton, "tw");
                     if (!strtemp.Equals(""))
                     {
-                        LabelYKSelectDiskFileButton_tw = strtemp.ToString();
+                        LabelYKSelectDiskFileButton_tw = strtemp;
                     }
                 }
             }
@@ -758,7 +757,7 @@ namespace YunKuAddInOutlook
                         // to the whole selection, and every file is still collected.
                         if(bDefault==false)
                         {
-                            FileInfo fileInfoJson = new FileInfo(dialog.FileNames[ii].ToString());
+                            FileInfo fileInfoJson = new FileInfo(dialog.FileNames[ii]);
                             // The limit is in megabytes. With the default of 5 the threshold is 5
                             // * 1024 * 1024 = 5,242,880 bytes. At 0, every non-empty file counts
                             // as too large, and the prompt text then leaves out the size.
@@ -768,7 +767,7 @@ namespace YunKuAddInOutlook
                                 messageboxresult = MessageBox.Show(ykGetString("文件大小提示"), ykGetString("提示"), MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                             }
                         }
-                        arrayFiles.Add(dialog.FileNames[ii].ToString());
+                        arrayFiles.Add(dialog.FileNames[ii]);
                     }
                     // messageboxresult stays No when no file is over the limit. So the cloud
                     // upload happens only if the user answers Yes. Otherwise all the chosen files
@@ -1136,10 +1135,10 @@ namespace YunKuAddInOutlook
             // pointer to the local CoTaskMem block would mean nothing there. The remote block has
             // the same size as the local one, so the copy below moves the struct and the paths in
             // a single write.
-            IntPtr buffer = VirtualAllocEx((IntPtr)hProcess, IntPtr.Zero, nTotalAllocSize, MEM_COMMIT, PAGE_READWRITE);
+            IntPtr buffer = VirtualAllocEx(hProcess, IntPtr.Zero, nTotalAllocSize, MEM_COMMIT, PAGE_READWRITE);
             int bytesRead;
 
-            if (buffer != IntPtr.Zero && WriteProcessMemory((IntPtr)hProcess, buffer, szpFiles, nTotalAllocSize, out bytesRead))
+            if (buffer != IntPtr.Zero && WriteProcessMemory(hProcess, buffer, szpFiles, nTotalAllocSize, out bytesRead))
             {
                 // SendMessage does not return until the client has handled the drop. That is why
                 // the remote buffer can be released right after. Switching to PostMessage would
