@@ -62,15 +62,15 @@ namespace YunKuAddInOutlook
 
         public ControlRibbon()
         {
-            RegistryKey lm = Registry.CurrentUser;
-            RegistryKey myreg = lm.OpenSubKey("Software\\Microsoft\\Office\\Outlook\\Addins\\YunKuAddInOutlook");
+            RegistryKey currentUser = Registry.CurrentUser;
+            RegistryKey myreg = currentUser.OpenSubKey("Software\\Microsoft\\Office\\Outlook\\Addins\\YunKuAddInOutlook");
             string strPath = myreg.GetValue("Manifest").ToString();
             strPath = strPath.Replace("file:///", "");
             strPath = strPath.Replace("/", "\\");
             strExeDir = strPath.Substring(0, strPath.LastIndexOf("\\") + 1);
             myreg.Close();
 
-            myreg = lm.OpenSubKey("Software\\YunKu");
+            myreg = currentUser.OpenSubKey("Software\\YunKu");
             strYunKuTempDir = "";
             if (myreg != null)
             {
@@ -757,11 +757,11 @@ namespace YunKuAddInOutlook
                         // to the whole selection, and every file is still collected.
                         if(bDefault==false)
                         {
-                            FileInfo fileInfoJson = new FileInfo(dialog.FileNames[ii]);
+                            FileInfo fileInfo = new FileInfo(dialog.FileNames[ii]);
                             // The limit is in megabytes. With the default of 5 the threshold is 5
                             // * 1024 * 1024 = 5,242,880 bytes. At 0, every non-empty file counts
                             // as too large, and the prompt text then leaves out the size.
-                            if (fileInfoJson.Length > nFileMaxSize * 1024 * 1024)
+                            if (fileInfo.Length > nFileMaxSize * 1024 * 1024)
                             {
                                 bDefault = true;
                                 messageboxresult = MessageBox.Show(ykGetString("文件大小提示"), ykGetString("提示"), MessageBoxButtons.YesNo, MessageBoxIcon.Question);
@@ -995,8 +995,8 @@ namespace YunKuAddInOutlook
                             int nPosA1 = strtemp.IndexOf("</a>", nPos);
                             if (nPosA != -1 && nPosA1 != -1)
                             {
-                                string strFileNAme = strtemp.Substring(nPosA, nPosA1 - nPosA+4);
-                                strtemp = strtemp.Replace(strFileNAme, m_strTitle);
+                                string strAnchor = strtemp.Substring(nPosA, nPosA1 - nPosA+4);
+                                strtemp = strtemp.Replace(strAnchor, m_strTitle);
                             }
                         }
                         // After m_strTitle is in, the item is inserted just before the first
@@ -1136,9 +1136,9 @@ namespace YunKuAddInOutlook
             // the same size as the local one, so the copy below moves the struct and the paths in
             // a single write.
             IntPtr buffer = VirtualAllocEx(hProcess, IntPtr.Zero, nTotalAllocSize, MEM_COMMIT, PAGE_READWRITE);
-            int bytesRead;
+            int bytesWritten;
 
-            if (buffer != IntPtr.Zero && WriteProcessMemory(hProcess, buffer, szpFiles, nTotalAllocSize, out bytesRead))
+            if (buffer != IntPtr.Zero && WriteProcessMemory(hProcess, buffer, szpFiles, nTotalAllocSize, out bytesWritten))
             {
                 // SendMessage does not return until the client has handled the drop. That is why
                 // the remote buffer can be released right after. Switching to PostMessage would
